@@ -1,4 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-class TextMeshProUI { }
+namespace TMPro
+{
+    public class TextMeshProUGUI
+    {
+        public string text;
+    }
+}

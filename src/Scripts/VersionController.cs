@@ -65,7 +65,7 @@ public class VersionController : MonoBehaviour
 
     IEnumerator createFileAndVersionCheck()
     {
-        string path = @"C:\Dradelin Games";
+        string path = @"C:/Dradelin Games";
 
         // Determine whether the directory exists.
         if (!Directory.Exists(path))
@@ -98,7 +98,7 @@ public class VersionController : MonoBehaviour
                 UnityEngine.Debug.Log("inside reset all funtion call");
                 try 
                 { 
-                    DirectoryInfo downloadedMessageInfo = new DirectoryInfo(@"C:\Dradelin Games\Dradelin Games"); 
+                    DirectoryInfo downloadedMessageInfo = new DirectoryInfo(@"C:/Dradelin Games/Dradelin Games"); 
                     downloadedMessageInfo.Delete(true); 
                 }
                 catch (IOException ex)
@@ -192,7 +192,7 @@ public class VersionController : MonoBehaviour
         {
             UnityEngine.Debug.Log("inside Try unity debug");
             p.StartInfo.UseShellExecute = false;
-            p.StartInfo.FileName = @"c:\Dradelin Games\Dradelin Games\Dradelin Games.exe";
+            p.StartInfo.FileName = @"C:/Dradelin Games/Dradelin Games/Dradelin Games.exe";
             p.StartInfo.CreateNoWindow = true;
             p.Start();
 
