@@ -151,9 +151,9 @@ public class VersionController : MonoBehaviour
                     if (e.ProgressPercentage == 100)
                     {
                         loadingText.text = "Loading...";
-                        isDownloaded = true;
                     }
                 };
+                client.DownloadFileCompleted += (sender, e) => isDownloaded = e.Error == null;
                 UnityEngine.Debug.Log("the next function call form the download fucntion" + isDownloaded);
             }
         }
