@@ -45,6 +45,16 @@ public class LauncherTests
     }
 
     [Fact]
+    public void FailedDownloadShowsPopUpAndKeepsOldVersion()
+    {
+        VersionController launcher = Launcher(new Uri(Path.GetFullPath("nowhere.zip")).AbsoluteUri);
+
+        Assert.False(Application.Play(launcher, 2f, null));
+        Assert.True(launcher.internetPopUp.activeSelf);
+        Assert.Equal("0.0.0", PlayerPrefs.GetString("version"));
+    }
+
+    [Fact]
     public void SameVersionStartsInstalledGameWithoutDownload()
     {
         WriteGame(Game);

@@ -25,6 +25,8 @@ public class VersionController : MonoBehaviour
     [SerializeField] private float timer = 0f;
     [SerializeField] private float percentValue;
     private float initialpercentValue = 0f;
+    private IEnumerator timerRoutine;
+    private string newVersion;
     public TextMeshProUGUI vesionText;
 
     private void Start()
@@ -106,7 +108,7 @@ public class VersionController : MonoBehaviour
                     UnityEngine.Debug.Log(ex.Message);
                 }
 
-                PlayerPrefs.SetString("version", xmlVersion);
+                newVersion = xmlVersion;
                 StartCoroutine(AllFucntionCall());
             }
             else
@@ -146,14 +148,25 @@ public class VersionController : MonoBehaviour
                     UnityEngine.Debug.Log(number.ToString() + " the Precentage" + e.ProgressPercentage);
                     loader.fillAmount = number;
                     loadingText.text = string.Format("Downloading...({0}%)", e.ProgressPercentage);
-                    StopCoroutine(TimerUpdate());
-                    StartCoroutine(TimerUpdate());
+                    if (timerRoutine != null)
+                    {
+                        StopCoroutine(timerRoutine);
+                    }
+                    timerRoutine = TimerUpdate();
+                    StartCoroutine(timerRoutine);
                     if (e.ProgressPercentage == 100)
                     {
                         loadingText.text = "Loading...";
                     }
                 };
-                client.DownloadFileCompleted += (sender, e) => isDownloaded = e.Error == null;
+                client.DownloadFileCompleted += (sender, e) =>
+                {
+                    isDownloaded = e.Error == null;
+                    if (e.Error != null)
+                    {
+                        internetPopUp.SetActive(true);
+                    }
+                };
                 UnityEngine.Debug.Log("the next function call form the download fucntion" + isDownloaded);
             }
         }
@@ -171,6 +184,7 @@ public class VersionController : MonoBehaviour
         if (!Directory.Exists(@"C:/Dradelin Games/Dradelin Games"))
         {
             ZipFile.ExtractToDirectory(@"C:/Dradelin Games/Dradelin Games.zip", @"C:/Dradelin Games/");
+            PlayerPrefs.SetString("version", newVersion);
             UnityEngine.Debug.Log("called th decompress fuctyoion");
             iscomplete = true;
         }
