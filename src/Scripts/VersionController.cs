@@ -162,7 +162,7 @@ public class VersionController : MonoBehaviour
                 client.DownloadFileCompleted += (sender, e) =>
                 {
                     isDownloaded = e.Error == null;
-                    if (e.Error != null)
+                    if (!isDownloaded)
                     {
                         internetPopUp.SetActive(true);
                     }
