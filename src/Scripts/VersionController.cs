@@ -45,14 +45,14 @@ public class VersionController : MonoBehaviour
 
     private string GetVersionNumber()
     {
-        XmlTextReader xmlTRdVersionXMLFile = new XmlTextReader(xmlPath);
-        xmlTRdVersionXMLFile.DtdProcessing = DtdProcessing.Ignore;
+        XmlTextReader versionReader = new XmlTextReader(xmlPath);
+        versionReader.DtdProcessing = DtdProcessing.Ignore;
         string version = string.Empty;
 
-        if (xmlTRdVersionXMLFile.ReadToDescendant("version"))
+        if (versionReader.ReadToDescendant("version"))
         {
-            xmlTRdVersionXMLFile.Read();
-            version = xmlTRdVersionXMLFile.Value;
+            versionReader.Read();
+            version = versionReader.Value;
             UnityEngine.Debug.Log("tyhe test " + version);
         }
         return version;
