@@ -100,8 +100,8 @@ public class VersionController : MonoBehaviour
                 UnityEngine.Debug.Log("inside reset all funtion call");
                 try 
                 { 
-                    DirectoryInfo downloadedMessageInfo = new DirectoryInfo(@"C:/Dradelin Games/Dradelin Games"); 
-                    downloadedMessageInfo.Delete(true); 
+                    DirectoryInfo gameDirectory = new DirectoryInfo(@"C:/Dradelin Games/Dradelin Games"); 
+                    gameDirectory.Delete(true); 
                 }
                 catch (IOException ex)
                 {
