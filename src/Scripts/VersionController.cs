@@ -57,7 +57,7 @@ public class VersionController : MonoBehaviour
         }
         return version;
     }
-    IEnumerator AllFucntionCall()
+    IEnumerator DownloadAndDecompress()
     {
         StartCoroutine(DownloadFile());
         yield return new WaitUntil(() => isDownloaded == true);
@@ -109,7 +109,7 @@ public class VersionController : MonoBehaviour
                 }
 
                 newVersion = xmlVersion;
-                StartCoroutine(AllFucntionCall());
+                StartCoroutine(DownloadAndDecompress());
             }
             else
             {
